@@ -24,6 +24,7 @@ namespace psHMAC
         /// and 3 when nothing remains to hash, which happens when the file holds at most one
         /// character.
         /// </summary>
+        [DllExport("ComputeHash", CallingConvention.StdCall)]
         private static int ComputeHash(String hashKey, String FilePath)
         {
             //Storage for content
