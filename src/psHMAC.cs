@@ -21,8 +21,8 @@ namespace psHMAC
 
         /// <summary>
         /// Returns 0 on success, 1 if the file cannot be read, 2 on an IOException while writing,
-        /// and 3 when nothing remains to hash, which happens when the file holds at most one
-        /// character.
+        /// and 3 when nothing remains to hash, which happens when the file less its final
+        /// character holds only carriage returns or nothing.
         /// </summary>
         [DllExport("ComputeHash", CallingConvention.StdCall)]
         private static int ComputeHash(String hashKey, String FilePath)
@@ -69,8 +69,8 @@ namespace psHMAC
                     i2++;
                 }
             }
-            //Exception control - if file is empty such as with no command lines or a single space
-            if (i > 0)
+            //Exception control - if nothing is left to hash, such as with an empty line or a single space
+            if (content != null)
             {
                 // Example: a file holding "ab\r\nc" is hashed as the bytes of "ab\n".
                 computedHash = hmac.ComputeHash(content);
@@ -95,7 +95,7 @@ namespace psHMAC
                 }
                 return 0;
             }
-            //if file is empty a 3 is returned
+            //if nothing is left to hash a 3 is returned
             return 3;
         }//End of ComputeHash()
     }//End of Class

@@ -34,6 +34,10 @@ namespace psHMAC.Tests
             Assert.Equal(1, ComputeHash("key", path + ".missing"));
             File.WriteAllText(path, "x");
             Assert.Equal(3, ComputeHash("key", path));
+            //Only carriage returns remain once the final character is left out
+            File.WriteAllText(path, "\r\n");
+            Assert.Equal(3, ComputeHash("key", path));
+            Assert.Equal("\r\n", File.ReadAllText(path));
             //Held open elsewhere: the read succeeds, the write raises an IOException
             File.WriteAllText(path, "ab");
             using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
