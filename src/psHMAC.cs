@@ -33,7 +33,7 @@ namespace psHMAC
             String contentInSTR = null;
             //Array for the hash
             byte[] computedHash;
-            TextReader tr;
+            TextReader tr = null;
             //Try to open file
             try
             {
@@ -43,6 +43,10 @@ namespace psHMAC
             }
             catch(Exception)
             {
+                if (tr != null)
+                {
+                    tr.Close();
+                }
                 return 1;
             }
             //Convert file
@@ -75,9 +79,9 @@ namespace psHMAC
                 // Example: a file holding "ab\r\nc" is hashed as the bytes of "ab\n".
                 computedHash = hmac.ComputeHash(content);
                 String s = BitConverter.ToString(computedHash).Replace("-", "");
+                FileStream fs = null;
                 try
                 {
-                    FileStream fs = null;
                     byte[] asciiBytes = null;
                     asciiBytes = Encoding.ASCII.GetBytes(s);
                     fs = new FileStream(FilePath, FileMode.Open);
@@ -91,6 +95,10 @@ namespace psHMAC
                 }
                 catch (IOException)
                 {
+                    if (fs != null)
+                    {
+                        fs.Close();
+                    }
                     return 2;
                 }
                 return 0;
